@@ -22,15 +22,6 @@ using DT_965Analysis;
 
 namespace Meter3349W
 {
-    public class ListData
-    {
-        public string No { get; set; }
-        public string Value { get; set; }
-        public string Unit { get; set; }
-        public string Time { get; set; }
-    }
-    
-
     public partial class MainWindow : Window
     {
         CommParser commParser = new CommParser();
@@ -90,7 +81,7 @@ namespace Meter3349W
         /// Raised by the parser off the UI thread; IsPrasing is set here, and this also stops
         /// ReconnectTimer from polling for data.
         /// </summary>
-        private void dt_965dataAnalysis_DataChange(_965Data data)
+        private void dt_965dataAnalysis_DataChange(MeterData data)
         {
             IsPrasing = true;
             
@@ -1664,9 +1655,9 @@ namespace Meter3349W
             }
         }
         /// <summary>
-        /// Rebuilds the port list and opens the first matching port. Unlike Window_ContentRendered
-        /// it starts no ProcessRxProc thread, so after a replug, decoding depends on a thread
-        /// started earlier.
+        /// Rebuilds the port list and opens the first matching port. When no ProcessRxProc thread
+        /// was started yet, it starts one as Window_ContentRendered does; that thread runs until the
+        /// window closes, so a replug reuses it.
         /// </summary>
         private void usbInsert()
         {
@@ -1701,7 +1692,12 @@ namespace Meter3349W
                         comMgr.fp_RxDataInd = ReceiveDataInd;
                         DisplayMsg(MsgType.Info, string.Format("Open {0} Succed!", str));
                         comMgr.WriteData(CMDBT.BTInit);
-                        
+                        if (processRxProc == null)
+                        {
+                            processRxProc = new Thread(new ThreadStart(ProcessRxProc));
+                            processRxProc.Name = "ProcessRxProcThread";
+                            processRxProc.Start();
+                        }
                     }
                 }
             }

@@ -112,7 +112,7 @@ namespace Meter3349W
         /// Copies one parsed reading onto the display. Indicators are Hidden rather than Collapsed,
         /// so they keep their space and the layout does not shift.
         /// </summary>
-        public void UpdataLCD(DT_965Analysis._965Data data)
+        public void UpdataLCD(DT_965Analysis.MeterData data)
         {
             lblMainValue.Content = data.DataValue;
             if (data.Auto)
@@ -135,8 +135,8 @@ namespace Meter3349W
             {
                 lblBeep.Visibility = Visibility.Hidden;
             }
-            // The continuity indicator follows the 通断 stall instead of a separate flag.
-            if (data.stall == DT_965Analysis.Stalls.通断)
+            // The continuity indicator follows the continuity stall instead of a separate flag.
+            if (data.stall == DT_965Analysis.Stalls.Rotary_RSD_F4_CON)
             {
                 lblDio.Visibility = Visibility.Visible;
             }

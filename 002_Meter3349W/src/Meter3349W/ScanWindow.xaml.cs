@@ -122,7 +122,9 @@ namespace Meter3349W
 
         public void stopStoryboard()
         {
-            myStoryboard.Stop();
+            // DisplayRxCmd calls this from the parse thread, and the storyboard belongs to the UI
+            // thread.
+            Dispatcher.Invoke(new Action(() => myStoryboard.Stop()));
         }
         public void StartStorboard()
         {
