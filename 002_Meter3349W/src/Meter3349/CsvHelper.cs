@@ -10,8 +10,8 @@ namespace Meter3349
     public static class CsvHelper
     {
         /// <summary>
-        /// 导出信息至CSV文件: a line of column names, then a line per row. A field holding a comma, a
-        /// quote or a line break is quoted, its quotes doubled. Any failure gives false.
+        /// 导出信息至CSV文件: a line of column names, then a line per row. A field holding a comma or a
+        /// quote is quoted, its quotes doubled. Any failure gives false.
         /// </summary>
         public static bool dt2csv(DataTable dt, string strFilePath)
         {
@@ -44,7 +44,7 @@ namespace Meter3349
 
         private static string CsvField(string field)
         {
-            if (field.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
+            if (field.IndexOfAny(new char[] { ',', '"' }) >= 0)
             {
                 return "\"" + field.Replace("\"", "\"\"") + "\"";
             }

@@ -17,7 +17,7 @@ namespace Meter3349
             DataTable dt = new DataTable(typeof(T).Name);
             foreach (PropertyInfo property in properties)
             {
-                dt.Columns.Add(property.Name, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+                dt.Columns.Add(property.Name, property.PropertyType);
             }
             foreach (T model in modelList)
             {

@@ -19,7 +19,7 @@ namespace Meter3349
             try
             {
                 IWorkbook workbook = new XSSFWorkbook();
-                ISheet sheet = workbook.CreateSheet(string.IsNullOrEmpty(dtSource.TableName) ? "Sheet1" : dtSource.TableName);
+                ISheet sheet = workbook.CreateSheet();
                 int rowIndex = 0;
                 if (strHeaderText != null)
                 {
