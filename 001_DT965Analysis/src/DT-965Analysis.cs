@@ -66,11 +66,13 @@ namespace DT_965Analysis
                                 // gives 10.
                                 int length = BitConverter.ToInt16(new byte[] {  buffer[3],buffer[2]}, 0);
 
-                                // A length of 0x8000 or more reads as negative, and the whole
-                                // buffer is dropped.
+                                // A length of 0x8000 or more reads as negative: the header is
+                                // taken as false, its first byte is dropped and the search
+                                // starts again.
                                 if (length < 0)
                                 {
-                                        buffer.Clear();
+                                        buffer.RemoveAt(0);
+                                        ProcessData();
                                         return;
                                 }
 
@@ -82,20 +84,21 @@ namespace DT_965Analysis
                                         {
                                                 byte[] data = new byte[length];
                                                 buffer.CopyTo(4, data, 0, data.Length);
-                                                // The whole buffer is cleared, so any bytes after
-                                                // this frame's end byte are lost. At most one event
-                                                // is raised per call.
-                                                buffer.Clear();
+                                                // Only this frame is removed; bytes after its end
+                                                // byte are kept and parsed next.
+                                                buffer.RemoveRange(0, length + 5);
                                                 MeterData d = new MeterData(data);
 
                                                 if (DataChange != null)
                                                         DataChange(d);
+                                                ProcessData();
                                         }
                                         else
                                         {
-                                                // On a bad end byte the buffer is already empty, so
-                                                // this recursive call only returns.
-                                                buffer.Clear();
+                                                // On a bad end byte the header is taken as false:
+                                                // its first byte is dropped and the search starts
+                                                // again.
+                                                buffer.RemoveAt(0);
                                                 ProcessData();
                                         }
                         }

@@ -175,9 +175,11 @@ namespace DT_965Analysis
                                 // from the right, then the result is reparsed and formatted. For
                                 // example, "1234" with position 2 gives "12.34". Formatting to
                                 // exactly point_now decimals keeps trailing zeros, so "1200" with
-                                // position 2 stays "12.00". A "-" digit (code 12) in the value
-                                // would make float.Parse throw.
-                                value = float.Parse(value.Insert(value.Length - point_now, point)).ToString("F" + point_now);
+                                // position 2 stays "12.00". Text that does not parse, such as
+                                // "----" from dash digits (code 12), is kept as it came.
+                                float number;
+                                if (float.TryParse(value.Insert(value.Length - point_now, point), out number))
+                                        value = number.ToString("F" + point_now);
                         }
                         else
                                 if (stall != Stalls.Rotary_CF_F6)

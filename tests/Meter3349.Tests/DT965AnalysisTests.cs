@@ -78,6 +78,16 @@ namespace Meter3349.Tests
         }
 
         [Fact]
+        public void FramesThatShareAReadAreAllReported()
+        {
+            byte[] first = Frame((byte)Stalls.Rotary_DCV_F2, new byte[] { 1, 0, 0, 0 }, 0, 1, 0, 0, 0);
+            byte[] second = Frame((byte)Stalls.Rotary_DCV_F2, new byte[] { 2, 0, 0, 0 }, 0, 1, 0, 0, 0);
+
+            Assert.Equal(new[] { "1", "2" }, Feed(first.Concat(second).ToArray()).Select(d => d.DataValue));
+            Assert.Equal(new[] { "1", "2" }, Feed(first.Concat(second.Take(6)).ToArray(), second.Skip(6).ToArray()).Select(d => d.DataValue));
+        }
+
+        [Fact]
         public void FrameWithAWrongEndByteRaisesNothing()
         {
             Assert.Empty(Feed(Frame((byte)Stalls.Rotary_DCV_F2, new byte[] { 1, 0, 0, 0 }, 0, 1, 0, 0, 0, 0x0C)));
@@ -89,6 +99,13 @@ namespace Meter3349.Tests
             MeterData data = Assert.Single(Feed(Frame((byte)Stalls.Rotary_RSD_F4, new byte[] { 10, 10, 10, 10 }, 0, 3, 2, 0, 0)));
             Assert.Equal("0L", data.DataValue);
             Assert.Equal("MΩ", data.UnitSecond + data.Unit);
+        }
+
+        [Fact]
+        public void DashDigitsAreShownAsTheyCame()
+        {
+            MeterData data = Assert.Single(Feed(Frame((byte)Stalls.Rotary_DCV_F2, new byte[] { 12, 12, 12, 12 }, 2, 1, 0, 0, 0)));
+            Assert.Equal("----", data.DataValue);
         }
     }
 }
