@@ -34,5 +34,23 @@ namespace Meter3349.Tests
             Assert.Equal(new object[] { "1", "12.34", "mV" }, dt.Rows[0].ItemArray);
             Assert.Equal(new object[] { "2", "0L", "MΩ" }, dt.Rows[1].ItemArray);
         }
+
+        [Fact]
+        public void Txt2dtLeavesTheFileFreeAfterReadingIt()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "1 2\n");
+            DataTable dt = new DataTable();
+            dt.Columns.Add("No");
+            dt.Columns.Add("Value");
+            TxtHelper.txt2dt(path, 0, dt);
+            new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.None).Close();
+
+            // A line with more fields than columns throws.
+            File.WriteAllText(path, "1 2 3\n");
+            Assert.ThrowsAny<System.Exception>(() => TxtHelper.txt2dt(path, 0, dt));
+            new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.None).Close();
+            File.Delete(path);
+        }
     }
 }

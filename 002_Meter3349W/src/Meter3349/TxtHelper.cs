@@ -28,32 +28,34 @@ namespace Meter3349
             {
                 string strLine = "";
                 // 定义写入器
-                StreamWriter xw = new StreamWriter(strFilePath, false, Encoding.UTF8);
-                //写入列名
-                for (int i = 0; i < dt.Columns.Count; i++)
+                using (StreamWriter xw = new StreamWriter(strFilePath, false, Encoding.UTF8))
                 {
-                    if (i > 0)
-                    {
-                        strLine += "\t";
-                    }
-                    strLine += dt.Columns[i].ToString();
-                }
-                xw.WriteLine(strLine);
-                //写入内容
-                for (int j = 0; j < dt.Rows.Count; j++)
-                {
-                    strLine = "";
+                    //写入列名
                     for (int i = 0; i < dt.Columns.Count; i++)
                     {
                         if (i > 0)
                         {
                             strLine += "\t";
                         }
-                        strLine += dt.Rows[j][i].ToString();
+                        strLine += dt.Columns[i].ToString();
                     }
                     xw.WriteLine(strLine);
+                    //写入内容
+                    for (int j = 0; j < dt.Rows.Count; j++)
+                    {
+                        strLine = "";
+                        for (int i = 0; i < dt.Columns.Count; i++)
+                        {
+                            if (i > 0)
+                            {
+                                strLine += "\t";
+                            }
+                            strLine += dt.Rows[j][i].ToString();
+                        }
+                        xw.WriteLine(strLine);
+                    }
+                    xw.Close();
                 }
-                xw.Close();
                 return true;
             }
             catch
@@ -70,23 +72,25 @@ namespace Meter3349
         public static DataTable txt2dt(string filePath,int n,DataTable dt)
         {
             // 定义读取器
-            StreamReader sr = new StreamReader(filePath, Encoding.UTF8, false);
-            // 读取每一行直到没有数据
-            int intTemp= 0;
-            sr.Peek();
-            // Peek returns -1 at end of stream, which ends the loop.
-            while (sr.Peek() > 0)
+            using (StreamReader sr = new StreamReader(filePath, Encoding.UTF8, false))
             {
-                intTemp++;
-                string tempString = sr.ReadLine();
-                //添加数据
-                if (intTemp >= n+1)
+                // 读取每一行直到没有数据
+                int intTemp= 0;
+                sr.Peek();
+                // Peek returns -1 at end of stream, which ends the loop.
+                while (sr.Peek() > 0)
                 {
-                    tempString = Regex.Replace(tempString, @"\b\s+\b", " ");
-                    var parts = tempString.Split(new char[] { ' ' });
-                    DataRow tempRow = dt.NewRow();
-                    tempRow.ItemArray =(object [])parts;
-                    dt.Rows.Add(tempRow);                    
+                    intTemp++;
+                    string tempString = sr.ReadLine();
+                    //添加数据
+                    if (intTemp >= n+1)
+                    {
+                        tempString = Regex.Replace(tempString, @"\b\s+\b", " ");
+                        var parts = tempString.Split(new char[] { ' ' });
+                        DataRow tempRow = dt.NewRow();
+                        tempRow.ItemArray =(object [])parts;
+                        dt.Rows.Add(tempRow);                    
+                    }
                 }
             }
             return dt;

@@ -1508,18 +1508,22 @@ namespace Meter3349W
                 this.SamplingTimer.Stop();
                 ModelHandler<ListData> modelHanderListData = new ModelHandler<ListData>();
                 DataTable tableListData = modelHanderListData.FillDataTable(ObsCollect.ToList<ListData>());
+                bool saved = true;
                 switch (FileSaveType)
                 {
                     case 1:
-                        NPOIHelper.ExportDTtoExcel(tableListData, null, FileSavePath);
+                        saved = NPOIHelper.ExportDTtoExcel(tableListData, null, FileSavePath);
                         break;
                     case 2:
-                        CsvHelper.dt2csv(tableListData, FileSavePath);
+                        saved = CsvHelper.dt2csv(tableListData, FileSavePath);
                         break;
                     case 3:
-                        TxtHelper.dt2txt(tableListData, FileSavePath);
+                        saved = TxtHelper.dt2txt(tableListData, FileSavePath);
                         break;
                 }
+                // The list keeps the readings, so they can still be saved with Export.
+                if (!saved)
+                    DisplayMsg(MsgType.Error, string.Format("Save {0} Failed!", FileSavePath));
                 
                 // Goes back to the 1 s refresh, so readings keep being logged after the recording
                 // ends.
@@ -1537,18 +1541,21 @@ namespace Meter3349W
             {
                 ModelHandler<ListData> modelHanderListData = new ModelHandler<ListData>();
                 DataTable tableListData = modelHanderListData.FillDataTable(ObsCollect.ToList<ListData>());
+                bool saved = true;
                 switch (sfd.FilterIndex)
                 {
                     case 1:
-                        NPOIHelper.ExportDTtoExcel(tableListData, null, sfd.FileName);
+                        saved = NPOIHelper.ExportDTtoExcel(tableListData, null, sfd.FileName);
                         break;
                     case 2:
-                        CsvHelper.dt2csv(tableListData, sfd.FileName);
+                        saved = CsvHelper.dt2csv(tableListData, sfd.FileName);
                         break;
                     case 3:
-                        TxtHelper.dt2txt(tableListData, sfd.FileName);
+                        saved = TxtHelper.dt2txt(tableListData, sfd.FileName);
                         break;
                 }
+                if (!saved)
+                    DisplayMsg(MsgType.Error, string.Format("Save {0} Failed!", sfd.FileName));
             }
         }
 
@@ -1662,6 +1669,9 @@ namespace Meter3349W
         private void usbInsert()
         {
             Debug.WriteLine("-----------------usbInsert----------------------------");
+            // A second call for one insertion keeps the port that is already open.
+            if (comMgr != null && comMgr.comPort.IsOpen)
+                return;
             // Item 0 is always the "Not Found" placeholder, so a count above 1 means at least one
             // matching port was found.
             cbo_COM.SelectedIndex = 0;

@@ -67,7 +67,14 @@ namespace Meter3349W
             if (textBox.Text == "")
                 textBox.Text = "0";
 
-            int value = int.Parse(textBox.Text);
+            int value;
+            // A number too long for an int loses its last digit, as values above 59 do below;
+            // the change runs this handler again.
+            if (!int.TryParse(textBox.Text, out value))
+            {
+                textBox.Text = textBox.Text.Substring(0, textBox.Text.Length - 1);
+                return;
+            }
 
             // Reparsing drops leading zeros, e.g. "007" becomes "7".
             textBox.Text = value.ToString();

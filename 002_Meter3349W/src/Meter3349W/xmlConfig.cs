@@ -216,11 +216,13 @@ namespace Meter3349W
         /// <returns></returns>
         public bool IsUpdate()
         {
-            // A fresh instance reads the stored Version from disk. If no Version is stored the
-            // result is an empty string, and any version string compares greater than it.
+            // A fresh instance reads the stored Version from disk. Versions compare number by
+            // number, so 1.10 is after 1.9. A missing or unreadable Version gives null, and any
+            // version compares greater than it.
             xmlConfig ini = new Meter3349W.xmlConfig();
-            string PreVersion = ini.ReadConfig("Version");
-            string Current = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            Version PreVersion;
+            Version.TryParse(ini.ReadConfig("Version"), out PreVersion);
+            Version Current = Assembly.GetExecutingAssembly().GetName().Version;
             if (Current.CompareTo(PreVersion) > 0)
             {
                 return true;
