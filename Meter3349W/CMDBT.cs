@@ -28,14 +28,14 @@ namespace Meter3349W
         public static string BTWriteChar(ushort handle = 0x0000)
         {
 
-            byte low8 = (byte)((handle >> 8) & 0xff);
-            byte high8 = (byte)((handle) & 0xff);
+            byte high8 = (byte)((handle >> 8) & 0xff);
+            byte low8 = (byte)(handle & 0xff);
 
-            string str8 = Convert.ToString(low8, 16).PadLeft(2, '0');
-            string str16 = Convert.ToString(high8, 16).PadLeft(2, '0');
+            string strHigh = Convert.ToString(high8, 16).PadLeft(2, '0');
+            string strLow = Convert.ToString(low8, 16).PadLeft(2, '0');
             
 
-            string strWrite = string.Format("01 92 FD 06 {0} {1} 15 00 01 00", str16, str8);
+            string strWrite = string.Format("01 92 FD 06 {0} {1} 15 00 01 00", strLow, strHigh);
 
             return strWrite;
 
@@ -83,17 +83,17 @@ namespace Meter3349W
         public static string BTTerminateLink(ushort handle = 0x0000)
         {
 
-            byte low8 = (byte)((handle >> 8) & 0xff);
-            byte high8 = (byte)((handle) & 0xff);
+            byte high8 = (byte)((handle >> 8) & 0xff);
+            byte low8 = (byte)(handle & 0xff);
 
-            string str8 = Convert.ToString(low8, 16).PadLeft(2, '0');
-            string str16 = Convert.ToString(high8, 16).PadLeft(2, '0');
+            string strHigh = Convert.ToString(high8, 16).PadLeft(2, '0');
+            string strLow = Convert.ToString(low8, 16).PadLeft(2, '0');
             
 
 
             string str = "01 0A FE 03 ";
-            str += str16 + " ";
-            str += str8 ;
+            str += strLow + " ";
+            str += strHigh;
             str += " 13";
            // conn_handle (2)
             // reason (1)
