@@ -47,7 +47,7 @@ namespace Meter3349
             {
                 // The shell allocates the argv block, so it is released with LocalFree after the
                 // strings are copied out.
-                IntPtr p = _LocalFree(argv);              
+                _LocalFree(argv);              
             }
         }
 

@@ -88,7 +88,7 @@ namespace Meter3349
                         tempString = Regex.Replace(tempString, @"\b\s+\b", " ");
                         var parts = tempString.Split(new char[] { ' ' });
                         DataRow tempRow = dt.NewRow();
-                        tempRow.ItemArray =(object [])parts;
+                        tempRow.ItemArray = parts;
                         dt.Rows.Add(tempRow);                    
                     }
                 }

@@ -286,12 +286,12 @@ namespace Meter3349W
                                 // int.MinValue, and the axis is not stretched for them.
                                 if (value >= 2147483648f)
                                 {
-                                    zedControl1.GraphPane.CurveList[0].AddPoint(x, 2147483647);
+                                    zedControl1.GraphPane.CurveList[0].AddPoint(x, int.MaxValue);
                                     IsAddPoint = false;
                                 }
                                 if (value <= -2147483648f)
                                 {
-                                    zedControl1.GraphPane.CurveList[0].AddPoint(x, -2147483648);
+                                    zedControl1.GraphPane.CurveList[0].AddPoint(x, int.MinValue);
                                     IsAddPoint = false;
                                 }
                                 if (IsAddPoint)
@@ -699,7 +699,7 @@ namespace Meter3349W
             {
                 bool dataErr0 = false;
                 // Six-byte buffer for the reversed Bluetooth address, filled by UnloadDeviceAddr.
-                byte[] addr0 = new byte[6] { 0000, 00, 00, 00, 0, 0 };
+                byte[] addr0 = new byte[6];
                 string strtemp0 = "";
                 int index0 = 0;
                 
@@ -919,7 +919,7 @@ namespace Meter3349W
             byte[] data = rxDataIn.data;
             string msg = string.Empty;
             string errMsg = string.Empty;
-            byte[] addr = new byte[6] { 0000, 00, 00, 00, 0, 0 };
+            byte[] addr = new byte[6];
             uint i = 0;
 
             if (type == 0x04)
@@ -948,9 +948,8 @@ namespace Meter3349W
             switch (cmdOpcode)
             {
                 case 0x000E:
-                    // Reads the packet count into bVal; bNumOfPackets holds the same returned
-                    // value and is not used afterwards.
-                    byte bNumOfPackets = dataUtils.Unload8Bits(data, ref index, ref bVal, ref dataErr);
+                    // Reads the packet count into bVal.
+                    dataUtils.Unload8Bits(data, ref index, ref bVal, ref dataErr);
                     if (!(dataErr))
                     {
                         msg += string.Format(" Packets\t\t: 0x{0:X2} ({1:D})\n", bVal, bVal);
@@ -1339,8 +1338,7 @@ namespace Meter3349W
                                 if (!dataErr)
                                 {
                                     msg += string.Format(" DataLength\t: 0x{0:X2} ({1:D})\n", bVal, bVal);
-                                    ushort opcode = dVal;
-                                    switch (opcode)
+                                    switch (dVal)
                                     {
                                         case 0xFE04:
                                             // FE04 resets discoverConnectStatus only on failure;
@@ -1758,15 +1756,13 @@ namespace Meter3349W
             string[] ports = SerialPort.GetPortNames();
             foreach (string port in ports)
             {
-                string comTemp = port;
-                logWrite("PortName:" + comTemp);
+                logWrite("PortName:" + port);
             }
 
             List<string> ComPortList = Common.ComPortNames("0451", "16AA");
             foreach (string port in ComPortList)
             {
-                string comTemp = port;
-                logWrite("ComPortNames:" + comTemp);
+                logWrite("ComPortNames:" + port);
             }
             logWrite("ComPortNames: END");
 

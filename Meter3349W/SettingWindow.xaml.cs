@@ -38,7 +38,7 @@ namespace Meter3349W
             txtDurationH.Text = xmlc.ReadConfig("SamplingTimeH");
             txtDurationMin.Text = xmlc.ReadConfig("SamplingTimeMin");
 
-        lblVersion.Content = "Version: "  + System.Windows.Forms.Application.ProductVersion.ToString();
+        lblVersion.Content = "Version: "  + System.Windows.Forms.Application.ProductVersion;
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

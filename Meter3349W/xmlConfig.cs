@@ -181,7 +181,7 @@ namespace Meter3349W
 
                 //写入版本信息
                 string strVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                string strProduct = Assembly.GetExecutingAssembly().GetName().Name.ToString();
+                string strProduct = Assembly.GetExecutingAssembly().GetName().Name;
                 WriteConfig("Version", strVersion);
                 WriteConfig("Product", strProduct);
 
@@ -192,8 +192,7 @@ namespace Meter3349W
                 Configuration cfa = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 foreach (string key in cfa.AppSettings.Settings.AllKeys)
                 {
-                    bool bl = IsKeyExist(key);
-                    if (bl == false)
+                    if (!IsKeyExist(key))
                     {
                         WriteConfig(key, cfa.AppSettings.Settings[key].Value);
                     }
@@ -201,7 +200,7 @@ namespace Meter3349W
 
                 //写入版本信息
                 string strVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                string strProduct = Assembly.GetExecutingAssembly().GetName().Name.ToString();
+                string strProduct = Assembly.GetExecutingAssembly().GetName().Name;
                 WriteConfig("Version", strVersion);
                 WriteConfig("Product", strProduct);
             }
@@ -219,7 +218,7 @@ namespace Meter3349W
             // A fresh instance reads the stored Version from disk. Versions compare number by
             // number, so 1.10 is after 1.9. A missing or unreadable Version gives null, and any
             // version compares greater than it.
-            xmlConfig ini = new Meter3349W.xmlConfig();
+            xmlConfig ini = new xmlConfig();
             Version PreVersion;
             Version.TryParse(ini.ReadConfig("Version"), out PreVersion);
             Version Current = Assembly.GetExecutingAssembly().GetName().Version;
